@@ -1,0 +1,47 @@
+using System;
+using System.Xml;
+
+namespace ComponentPro.Saml1
+{
+    /// <summary>saml:Conditions: the time window (NotBefore .. NotOnOrAfter) in which an assertion holds.</summary>
+    public class Conditions
+    {
+        private readonly DateTime? _notBefore;
+        private readonly DateTime? _notOnOrAfter;
+
+        /// <summary>A window from now to now plus the span.</summary>
+        public Conditions(TimeSpan span)
+        {
+            DateTime now = DateTime.UtcNow;
+            _notBefore = now;
+            _notOnOrAfter = now + span;
+        }
+
+        internal Conditions(XmlElement element)
+        {
+            string value = Saml1Xml.GetAttribute(element, "NotBefore");
+            if (value != null)
+                _notBefore = Saml1Xml.ParseDateTime(value);
+            value = Saml1Xml.GetAttribute(element, "NotOnOrAfter");
+            if (value != null)
+                _notOnOrAfter = Saml1Xml.ParseDateTime(value);
+        }
+
+        /// <summary>True when the current time lies in the window; a missing bound is open.</summary>
+        public bool IsWithin()
+        {
+            DateTime now = DateTime.UtcNow;
+            return (_notBefore == null || now >= _notBefore.Value) && (_notOnOrAfter == null || now < _notOnOrAfter.Value);
+        }
+
+        internal XmlElement GetXml(XmlDocument document)
+        {
+            XmlElement element = Saml1Xml.CreateAssertionElement(document, "Conditions");
+            if (_notBefore != null)
+                element.SetAttribute("NotBefore", Saml1Xml.ToDateTimeString(_notBefore.Value));
+            if (_notOnOrAfter != null)
+                element.SetAttribute("NotOnOrAfter", Saml1Xml.ToDateTimeString(_notOnOrAfter.Value));
+            return element;
+        }
+    }
+}
