@@ -3,6 +3,7 @@ using System.Security.Cryptography.Xml;
 using System.Security.Cryptography.X509Certificates;
 using System.Xml;
 using ComponentPro.Licensing.Saml;
+using ComponentPro;
 
 namespace Saml2Demo
 {

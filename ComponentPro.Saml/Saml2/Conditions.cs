@@ -1,0 +1,51 @@
+using System;
+using System.Xml;
+
+namespace ComponentPro.Saml2
+{
+    /// <summary>saml:Conditions: the window [NotBefore, NotOnOrAfter) in which the assertion holds.</summary>
+    public class Conditions
+    {
+        private readonly DateTime? _notBefore;
+        private readonly DateTime? _notOnOrAfter;
+
+        /// <summary>From now until now plus the span.</summary>
+        public Conditions(TimeSpan span)
+        {
+            DateTime now = DateTime.UtcNow;
+            _notBefore = now;
+            _notOnOrAfter = now + span;
+        }
+
+        public Conditions(DateTime notBefore, DateTime notOnOrAfter)
+        {
+            _notBefore = Saml2Xml.ToUtc(notBefore);
+            _notOnOrAfter = Saml2Xml.ToUtc(notOnOrAfter);
+        }
+
+        internal Conditions(XmlElement element)
+        {
+            if (element.HasAttribute("NotBefore"))
+                _notBefore = Saml2Xml.ToDateTime(element.GetAttribute("NotBefore"));
+            if (element.HasAttribute("NotOnOrAfter"))
+                _notOnOrAfter = Saml2Xml.ToDateTime(element.GetAttribute("NotOnOrAfter"));
+        }
+
+        /// <summary>True when now is at or after NotBefore and before NotOnOrAfter (a missing bound holds).</summary>
+        public bool IsWithinTimePeriod()
+        {
+            DateTime now = DateTime.UtcNow;
+            return (_notBefore == null || now >= _notBefore.Value) && (_notOnOrAfter == null || now < _notOnOrAfter.Value);
+        }
+
+        internal XmlElement ToXml(XmlDocument document)
+        {
+            XmlElement element = Saml2Xml.CreateElement(document, "Conditions");
+            if (_notBefore != null)
+                element.SetAttribute("NotBefore", Saml2Xml.ToXmlString(_notBefore.Value));
+            if (_notOnOrAfter != null)
+                element.SetAttribute("NotOnOrAfter", Saml2Xml.ToXmlString(_notOnOrAfter.Value));
+            return element;
+        }
+    }
+}
