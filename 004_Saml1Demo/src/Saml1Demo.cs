@@ -1439,7 +1439,7 @@ namespace Saml1Demo
             }
             catch (Exception exc)
             {
-                Util.ShowError(exc);
+                ShowError(exc);
             }
         }
 
