@@ -43,7 +43,7 @@ namespace ComponentPro
 
 	internal enum DownloadStatus
 	{
-		None, Downloaded, Canceled, Skipped
+		Waiting, Downloaded, Canceled, Skipped
 	}
 
 	public enum IntegrationStatus
