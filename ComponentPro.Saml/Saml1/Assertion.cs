@@ -24,8 +24,8 @@ namespace ComponentPro.Saml1
         /// <summary>Reads the assertion from its element and keeps the element.</summary>
         public Assertion(XmlElement element) : base(element)
         {
-            _issuer = Saml1Xml.GetAttribute(element, "Issuer");
-            _issueInstant = Saml1Xml.ParseDateTime(element.GetAttribute("IssueInstant"));
+            _issuer = SamlXml.GetAttribute(element, "Issuer");
+            _issueInstant = SamlXml.ParseDateTime(element.GetAttribute("IssueInstant"));
             foreach (XmlElement child in Saml1Xml.ChildElements(element))
             {
                 if (child.LocalName == "Conditions" && child.NamespaceURI == Saml1Xml.AssertionNamespace)

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using ComponentPro.Saml;
 
 namespace ComponentPro.Saml1
 {
@@ -19,12 +20,12 @@ namespace ComponentPro.Saml1
 
         internal Conditions(XmlElement element)
         {
-            string value = Saml1Xml.GetAttribute(element, "NotBefore");
+            string value = SamlXml.GetAttribute(element, "NotBefore");
             if (value != null)
-                _notBefore = Saml1Xml.ParseDateTime(value);
-            value = Saml1Xml.GetAttribute(element, "NotOnOrAfter");
+                _notBefore = SamlXml.ParseDateTime(value);
+            value = SamlXml.GetAttribute(element, "NotOnOrAfter");
             if (value != null)
-                _notOnOrAfter = Saml1Xml.ParseDateTime(value);
+                _notOnOrAfter = SamlXml.ParseDateTime(value);
         }
 
         /// <summary>True when the current time lies in the window; a missing bound is open.</summary>
@@ -38,9 +39,9 @@ namespace ComponentPro.Saml1
         {
             XmlElement element = Saml1Xml.CreateAssertionElement(document, "Conditions");
             if (_notBefore != null)
-                element.SetAttribute("NotBefore", Saml1Xml.ToDateTimeString(_notBefore.Value));
+                element.SetAttribute("NotBefore", SamlXml.ToDateTimeString(_notBefore.Value));
             if (_notOnOrAfter != null)
-                element.SetAttribute("NotOnOrAfter", Saml1Xml.ToDateTimeString(_notOnOrAfter.Value));
+                element.SetAttribute("NotOnOrAfter", SamlXml.ToDateTimeString(_notOnOrAfter.Value));
             return element;
         }
     }

@@ -22,7 +22,7 @@ namespace ComponentPro.Saml1
         /// <summary>Reads the request from its element and keeps the element.</summary>
         public Request(XmlElement element) : base(element)
         {
-            _issueInstant = Saml1Xml.ParseDateTime(element.GetAttribute("IssueInstant"));
+            _issueInstant = SamlXml.ParseDateTime(element.GetAttribute("IssueInstant"));
             foreach (XmlElement child in Saml1Xml.ChildElements(element))
             {
                 RequestQuery query = RequestQuery.Read(child);

@@ -1,4 +1,5 @@
 using System.Xml;
+using ComponentPro.Saml;
 
 namespace ComponentPro.Saml1
 {
@@ -72,7 +73,7 @@ namespace ComponentPro.Saml1
 
         internal AuthenticationQuery(XmlElement element) : base(element)
         {
-            _authenticationMethod = Saml1Xml.GetAttribute(element, "AuthenticationMethod");
+            _authenticationMethod = SamlXml.GetAttribute(element, "AuthenticationMethod");
         }
 
         public string AuthenticationMethod

@@ -24,8 +24,8 @@ namespace ComponentPro.Saml1
         /// <summary>Reads the response from its element and keeps the element.</summary>
         public Response(XmlElement element) : base(element)
         {
-            _issueInstant = Saml1Xml.ParseDateTime(element.GetAttribute("IssueInstant"));
-            _inResponseTo = Saml1Xml.GetAttribute(element, "InResponseTo");
+            _issueInstant = SamlXml.ParseDateTime(element.GetAttribute("IssueInstant"));
+            _inResponseTo = SamlXml.GetAttribute(element, "InResponseTo");
             foreach (XmlElement child in Saml1Xml.ChildElements(element))
             {
                 if (child.LocalName == "Status" && child.NamespaceURI == Saml1Xml.ProtocolNamespace)

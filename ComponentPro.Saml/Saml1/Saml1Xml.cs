@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Xml;
+using ComponentPro.Saml;
 
 namespace ComponentPro.Saml1
 {
@@ -28,23 +28,6 @@ namespace ComponentPro.Saml1
         {
             if (value != null)
                 element.SetAttribute(name, value);
-        }
-
-        /// <summary>The attribute's value, or null when the element lacks it.</summary>
-        public static string GetAttribute(XmlElement element, string name)
-        {
-            return element.HasAttribute(name) ? element.GetAttribute(name) : null;
-        }
-
-        /// <summary>A UTC xs:dateTime.</summary>
-        public static string ToDateTimeString(DateTime value)
-        {
-            return value.ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ", CultureInfo.InvariantCulture);
-        }
-
-        public static DateTime ParseDateTime(string value)
-        {
-            return XmlConvert.ToDateTime(value, XmlDateTimeSerializationMode.Utc);
         }
 
         /// <summary>The element's child elements (whitespace and comments skipped).</summary>
@@ -74,7 +57,7 @@ namespace ComponentPro.Saml1
             element.SetAttribute("MajorVersion", "1");
             element.SetAttribute("MinorVersion", "1");
             element.SetAttribute(idAttribute, id);
-            element.SetAttribute("IssueInstant", ToDateTimeString(issueInstant));
+            element.SetAttribute("IssueInstant", SamlXml.ToDateTimeString(issueInstant));
         }
     }
 }

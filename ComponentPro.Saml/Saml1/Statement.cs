@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Xml;
+using ComponentPro.Saml;
 
 namespace ComponentPro.Saml1
 {
@@ -41,7 +42,7 @@ namespace ComponentPro.Saml1
         internal AuthenticationStatement(XmlElement element)
         {
             _authenticationMethod = element.GetAttribute("AuthenticationMethod");
-            _authenticationInstant = Saml1Xml.ParseDateTime(element.GetAttribute("AuthenticationInstant"));
+            _authenticationInstant = SamlXml.ParseDateTime(element.GetAttribute("AuthenticationInstant"));
             XmlElement subject = Saml1Xml.GetAssertionChild(element, "Subject");
             if (subject != null)
                 _subject = new Subject(subject);
@@ -57,7 +58,7 @@ namespace ComponentPro.Saml1
         {
             XmlElement element = Saml1Xml.CreateAssertionElement(document, "AuthenticationStatement");
             element.SetAttribute("AuthenticationMethod", _authenticationMethod);
-            element.SetAttribute("AuthenticationInstant", Saml1Xml.ToDateTimeString(_authenticationInstant));
+            element.SetAttribute("AuthenticationInstant", SamlXml.ToDateTimeString(_authenticationInstant));
             if (_subject != null)
                 element.AppendChild(_subject.GetXml(document));
             return element;

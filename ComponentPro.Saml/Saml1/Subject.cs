@@ -1,4 +1,5 @@
 using System.Xml;
+using ComponentPro.Saml;
 
 namespace ComponentPro.Saml1
 {
@@ -63,8 +64,8 @@ namespace ComponentPro.Saml1
 
         internal NameIdentifier(XmlElement element)
         {
-            _nameQualifier = Saml1Xml.GetAttribute(element, "NameQualifier");
-            _format = Saml1Xml.GetAttribute(element, "Format");
+            _nameQualifier = SamlXml.GetAttribute(element, "NameQualifier");
+            _format = SamlXml.GetAttribute(element, "Format");
             _value = element.InnerText;
         }
 

@@ -21,7 +21,7 @@ namespace ComponentPro.Saml2
         /// <summary>Reads the assertion from the element and keeps it.</summary>
         public Assertion(XmlElement element) : base(element)
         {
-            IssueInstant = Saml2Xml.ToDateTime(element.GetAttribute("IssueInstant"));
+            IssueInstant = SamlXml.ParseDateTime(element.GetAttribute("IssueInstant"));
             foreach (XmlElement child in Saml2Xml.Elements(element, Saml2Xml.AssertionNamespace))
             {
                 switch (child.LocalName)
@@ -98,7 +98,7 @@ namespace ComponentPro.Saml2
             element.SetAttribute("xmlns:saml", Saml2Xml.AssertionNamespace);
             element.SetAttribute("ID", Id);
             element.SetAttribute("Version", Saml2Xml.Version);
-            element.SetAttribute("IssueInstant", Saml2Xml.ToXmlString(IssueInstant));
+            element.SetAttribute("IssueInstant", SamlXml.ToDateTimeString(IssueInstant));
             if (Issuer != null)
                 element.AppendChild(Issuer.ToXml(document));
             if (Subject != null)

@@ -28,7 +28,7 @@ namespace ComponentPro.Saml2
         internal Attribute(XmlElement element)
         {
             Name = element.GetAttribute("Name");
-            _nameFormat = Saml2Xml.GetOptional(element, "NameFormat");
+            _nameFormat = SamlXml.GetAttribute(element, "NameFormat");
             IAttributeValueParser parser = AttributeValueParserFactory.GetAttributeValueParser(_nameFormat, Name);
             foreach (XmlElement child in Saml2Xml.Elements(element, Saml2Xml.AssertionNamespace))
             {

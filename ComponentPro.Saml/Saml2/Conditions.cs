@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using ComponentPro.Saml;
 
 namespace ComponentPro.Saml2
 {
@@ -19,16 +20,16 @@ namespace ComponentPro.Saml2
 
         public Conditions(DateTime notBefore, DateTime notOnOrAfter)
         {
-            _notBefore = Saml2Xml.ToUtc(notBefore);
-            _notOnOrAfter = Saml2Xml.ToUtc(notOnOrAfter);
+            _notBefore = SamlXml.ToUtc(notBefore);
+            _notOnOrAfter = SamlXml.ToUtc(notOnOrAfter);
         }
 
         internal Conditions(XmlElement element)
         {
             if (element.HasAttribute("NotBefore"))
-                _notBefore = Saml2Xml.ToDateTime(element.GetAttribute("NotBefore"));
+                _notBefore = SamlXml.ParseDateTime(element.GetAttribute("NotBefore"));
             if (element.HasAttribute("NotOnOrAfter"))
-                _notOnOrAfter = Saml2Xml.ToDateTime(element.GetAttribute("NotOnOrAfter"));
+                _notOnOrAfter = SamlXml.ParseDateTime(element.GetAttribute("NotOnOrAfter"));
         }
 
         /// <summary>True when now is at or after NotBefore and before NotOnOrAfter (a missing bound holds).</summary>
@@ -42,9 +43,9 @@ namespace ComponentPro.Saml2
         {
             XmlElement element = Saml2Xml.CreateElement(document, "Conditions");
             if (_notBefore != null)
-                element.SetAttribute("NotBefore", Saml2Xml.ToXmlString(_notBefore.Value));
+                element.SetAttribute("NotBefore", SamlXml.ToDateTimeString(_notBefore.Value));
             if (_notOnOrAfter != null)
-                element.SetAttribute("NotOnOrAfter", Saml2Xml.ToXmlString(_notOnOrAfter.Value));
+                element.SetAttribute("NotOnOrAfter", SamlXml.ToDateTimeString(_notOnOrAfter.Value));
             return element;
         }
     }

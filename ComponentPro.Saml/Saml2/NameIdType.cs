@@ -1,4 +1,5 @@
 using System.Xml;
+using ComponentPro.Saml;
 
 namespace ComponentPro.Saml2
 {
@@ -25,9 +26,9 @@ namespace ComponentPro.Saml2
         }
 
         internal NameIdType(XmlElement element)
-            : this(element.LocalName, element.InnerText, Saml2Xml.GetOptional(element, "NameQualifier"),
-                Saml2Xml.GetOptional(element, "SPNameQualifier"), Saml2Xml.GetOptional(element, "Format"),
-                Saml2Xml.GetOptional(element, "SPProvidedID"))
+            : this(element.LocalName, element.InnerText, SamlXml.GetAttribute(element, "NameQualifier"),
+                SamlXml.GetAttribute(element, "SPNameQualifier"), SamlXml.GetAttribute(element, "Format"),
+                SamlXml.GetAttribute(element, "SPProvidedID"))
         {
         }
 

@@ -19,7 +19,7 @@ namespace ComponentPro.Saml2
         /// <summary>Reads the response from the element and keeps it.</summary>
         public Response(XmlElement element) : base(element)
         {
-            _issueInstant = Saml2Xml.ToDateTime(element.GetAttribute("IssueInstant"));
+            _issueInstant = SamlXml.ParseDateTime(element.GetAttribute("IssueInstant"));
             foreach (XmlNode node in element.ChildNodes)
             {
                 XmlElement child = node as XmlElement;
@@ -89,7 +89,7 @@ namespace ComponentPro.Saml2
             element.SetAttribute("xmlns:saml", Saml2Xml.AssertionNamespace);
             element.SetAttribute("ID", Id);
             element.SetAttribute("Version", Saml2Xml.Version);
-            element.SetAttribute("IssueInstant", Saml2Xml.ToXmlString(_issueInstant));
+            element.SetAttribute("IssueInstant", SamlXml.ToDateTimeString(_issueInstant));
             if (Issuer != null)
                 element.AppendChild(Issuer.ToXml(document));
             if (Status != null)

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Globalization;
 using System.Xml;
 
 namespace ComponentPro.Saml2
@@ -47,28 +46,6 @@ namespace ComponentPro.Saml2
         {
             if (!string.IsNullOrEmpty(value))
                 element.SetAttribute(name, value);
-        }
-
-        public static string GetOptional(XmlElement element, string name)
-        {
-            return element.HasAttribute(name) ? element.GetAttribute(name) : null;
-        }
-
-        /// <summary>A time as UTC; an unspecified kind is taken as UTC already.</summary>
-        public static DateTime ToUtc(DateTime time)
-        {
-            return time.Kind == DateTimeKind.Local ? time.ToUniversalTime() : DateTime.SpecifyKind(time, DateTimeKind.Utc);
-        }
-
-        /// <summary>xs:dateTime in UTC, as SAML 2.0 wants it.</summary>
-        public static string ToXmlString(DateTime time)
-        {
-            return ToUtc(time).ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
-        }
-
-        public static DateTime ToDateTime(string value)
-        {
-            return XmlConvert.ToDateTime(value, XmlDateTimeSerializationMode.Utc);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Xml;
+using ComponentPro.Saml;
 
 namespace ComponentPro.Saml2
 {
@@ -21,7 +22,7 @@ namespace ComponentPro.Saml2
 
         internal AuthnStatement(XmlElement element)
         {
-            _authnInstant = Saml2Xml.ToDateTime(element.GetAttribute("AuthnInstant"));
+            _authnInstant = SamlXml.ParseDateTime(element.GetAttribute("AuthnInstant"));
             foreach (XmlElement child in Saml2Xml.Elements(element, Saml2Xml.AssertionNamespace))
             {
                 if (child.LocalName == "AuthnContext")
@@ -34,7 +35,7 @@ namespace ComponentPro.Saml2
         internal override XmlElement ToXml(XmlDocument document)
         {
             XmlElement element = Saml2Xml.CreateElement(document, "AuthnStatement");
-            element.SetAttribute("AuthnInstant", Saml2Xml.ToXmlString(_authnInstant));
+            element.SetAttribute("AuthnInstant", SamlXml.ToDateTimeString(_authnInstant));
             if (AuthnContext != null)
                 element.AppendChild(AuthnContext.ToXml(document));
             return element;
