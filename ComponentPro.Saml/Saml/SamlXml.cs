@@ -4,7 +4,7 @@ using System.Xml;
 
 namespace ComponentPro.Saml
 {
-    /// <summary>Small XML helpers shared by the SAML 1.1, SAML 2.0 and metadata types.</summary>
+    /// <summary>Small XML and time helpers shared by the SAML 1.1, SAML 2.0 and metadata types.</summary>
     internal static class SamlXml
     {
         /// <summary>The attribute's value, or null when the element lacks it.</summary>
@@ -23,6 +23,13 @@ namespace ComponentPro.Saml
         public static string ToDateTimeString(DateTime time)
         {
             return ToUtc(time).ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
+        }
+
+        /// <summary>True when now is at or after notBefore and before notOnOrAfter; a missing bound is open.</summary>
+        public static bool IsNowWithin(DateTime? notBefore, DateTime? notOnOrAfter)
+        {
+            DateTime now = DateTime.UtcNow;
+            return (notBefore == null || now >= notBefore.Value) && (notOnOrAfter == null || now < notOnOrAfter.Value);
         }
 
         public static DateTime ParseDateTime(string value)

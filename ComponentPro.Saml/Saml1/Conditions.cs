@@ -31,8 +31,7 @@ namespace ComponentPro.Saml1
         /// <summary>True when the current time lies in the window; a missing bound is open.</summary>
         public bool IsWithin()
         {
-            DateTime now = DateTime.UtcNow;
-            return (_notBefore == null || now >= _notBefore.Value) && (_notOnOrAfter == null || now < _notOnOrAfter.Value);
+            return SamlXml.IsNowWithin(_notBefore, _notOnOrAfter);
         }
 
         internal XmlElement GetXml(XmlDocument document)

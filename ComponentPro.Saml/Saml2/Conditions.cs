@@ -35,8 +35,7 @@ namespace ComponentPro.Saml2
         /// <summary>True when now is at or after NotBefore and before NotOnOrAfter (a missing bound holds).</summary>
         public bool IsWithinTimePeriod()
         {
-            DateTime now = DateTime.UtcNow;
-            return (_notBefore == null || now >= _notBefore.Value) && (_notOnOrAfter == null || now < _notOnOrAfter.Value);
+            return SamlXml.IsNowWithin(_notBefore, _notOnOrAfter);
         }
 
         internal XmlElement ToXml(XmlDocument document)

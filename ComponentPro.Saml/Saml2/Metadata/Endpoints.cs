@@ -2,14 +2,16 @@ using System.Xml;
 
 namespace ComponentPro.Saml2.Metadata
 {
-    /// <summary>md:ArtifactResolutionService, an indexed endpoint.</summary>
-    public class ArtifactResolutionService
+    /// <summary>An indexed endpoint (md:ArtifactResolutionService, md:AssertionConsumerService).</summary>
+    public abstract class IndexedEndpoint
     {
+        private readonly string _elementName;
         private readonly int _index;
         private readonly bool _isDefault;
 
-        public ArtifactResolutionService(int index, bool isDefault)
+        protected IndexedEndpoint(string elementName, int index, bool isDefault)
         {
+            _elementName = elementName;
             _index = index;
             _isDefault = isDefault;
         }
@@ -20,29 +22,21 @@ namespace ComponentPro.Saml2.Metadata
 
         internal XmlElement GetXml(XmlDocument document)
         {
-            return MetadataUtil.CreateEndpoint(document, "ArtifactResolutionService", Binding, Location, null, _index, _isDefault);
+            return MetadataUtil.CreateEndpoint(document, _elementName, Binding, Location, null, _index, _isDefault);
         }
     }
 
-    /// <summary>md:AssertionConsumerService, an indexed endpoint.</summary>
-    public class AssertionConsumerService
+    public class ArtifactResolutionService : IndexedEndpoint
     {
-        private readonly int _index;
-        private readonly bool _isDefault;
-
-        public AssertionConsumerService(int index, bool isDefault)
+        public ArtifactResolutionService(int index, bool isDefault) : base("ArtifactResolutionService", index, isDefault)
         {
-            _index = index;
-            _isDefault = isDefault;
         }
+    }
 
-        public string Binding { get; set; }
-
-        public string Location { get; set; }
-
-        internal XmlElement GetXml(XmlDocument document)
+    public class AssertionConsumerService : IndexedEndpoint
+    {
+        public AssertionConsumerService(int index, bool isDefault) : base("AssertionConsumerService", index, isDefault)
         {
-            return MetadataUtil.CreateEndpoint(document, "AssertionConsumerService", Binding, Location, null, _index, _isDefault);
         }
     }
 

@@ -49,39 +49,37 @@ namespace ComponentPro.Saml2.Metadata
         }
     }
 
-    public class OrganizationName
+    /// <summary>A value in a language (xml:lang), as the organization's names and URLs are given.</summary>
+    public abstract class LocalizedValue
     {
         internal readonly string Value;
         internal readonly string Language;
 
-        public OrganizationName(string value, string language)
+        protected LocalizedValue(string value, string language)
         {
             Value = value;
             Language = language;
         }
     }
 
-    public class OrganizationDisplayName
+    public class OrganizationName : LocalizedValue
     {
-        internal readonly string Value;
-        internal readonly string Language;
-
-        public OrganizationDisplayName(string value, string language)
+        public OrganizationName(string value, string language) : base(value, language)
         {
-            Value = value;
-            Language = language;
         }
     }
 
-    public class OrganizationUrl
+    public class OrganizationDisplayName : LocalizedValue
     {
-        internal readonly string Value;
-        internal readonly string Language;
-
-        public OrganizationUrl(string value, string language)
+        public OrganizationDisplayName(string value, string language) : base(value, language)
         {
-            Value = value;
-            Language = language;
+        }
+    }
+
+    public class OrganizationUrl : LocalizedValue
+    {
+        public OrganizationUrl(string value, string language) : base(value, language)
+        {
         }
     }
 }
