@@ -3,6 +3,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 
+// The parts' tests share the process: its current folder, environment, registry and windows.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 /// <summary>
 /// Finds the tree's built programs and runs them with mono, the way the README starts them.
 /// </summary>
