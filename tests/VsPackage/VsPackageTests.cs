@@ -117,6 +117,10 @@ public class VsPackageTests : IDisposable
         Assert.Contains("ProductDetails: ComponentPro Controls.\r\nFor more information see http://www.componentpro.example", output);
         Assert.Contains("ProductID: 1.2", output);
         Assert.Contains("IdIcoLogoForAboutbox: 400", output);
+        // The About box as Visual Studio fills it from the package's "VSPackage" resources.
+        Assert.Contains("Resource #110: ComponentPro Controls\n", output);
+        Assert.Contains("Resource #112: ComponentPro Controls.\r\nFor more information see http://www.componentpro.example", output);
+        Assert.Contains("Resource 400: icon 16x16", output);
     }
 
     [Theory]

@@ -1,7 +1,10 @@
 using System;
+using System.Drawing;
 using System.Drawing.Design;
+using System.Resources;
 using System.Runtime.InteropServices;
 using Microsoft.VisualStudio;
+using Microsoft.VisualStudio.Shell;
 using Microsoft.VisualStudio.Shell.Interop;
 using Microsoft.Win32;
 using IOleServiceProvider = Microsoft.VisualStudio.OLE.Interop.IServiceProvider;
@@ -10,7 +13,7 @@ namespace ComponentPro.VsHost
 {
     /// <summary>
     /// Does Visual Studio's part for one package and no more: sites it, raises the toolbox events
-    /// and asks its About box answers.
+    /// and asks its About box answers, then reads the About box resources as Visual Studio would.
     /// Usage: VsHost &lt;PackageClassName&gt; [--root &lt;productRoot&gt;] [--upgrade]
     /// Under mono: MONO_IOMAP=all (the package joins paths with backslashes) and MONO_REGISTRY_PATH
     /// set to a writable folder, which holds HKLM.
@@ -21,7 +24,8 @@ namespace ComponentPro.VsHost
 
         static int Main(string[] args)
         {
-            if (args.Length == 0)
+            var type = args.Length == 0 ? null : typeof(ComponentVsPackageBase).Assembly.GetType("ComponentPro." + args[0]);
+            if (type == null || type.IsAbstract || !type.IsSubclassOf(typeof(ComponentVsPackageBase)))
             {
                 Console.WriteLine("Usage: VsHost <PackageClassName> [--root <productRoot>] [--upgrade]");
                 return 1;
@@ -31,7 +35,7 @@ namespace ComponentPro.VsHost
             if (rootAt > 0 && rootAt + 1 < args.Length)
                 RegisterProduct(name, args[rootAt + 1]);
 
-            var package = (IVsPackage)Activator.CreateInstance(typeof(ComponentVsPackageBase).Assembly.GetType("ComponentPro." + name, true));
+            var package = (IVsPackage)Activator.CreateInstance(type);
             var services = new ServiceProvider();
             ErrorHandler.ThrowOnFailure(package.SetSite(services));
             ErrorHandler.ThrowOnFailure(package.ResetDefaults(PKGRF_TOOLBOXITEMS));
@@ -52,8 +56,25 @@ namespace ComponentPro.VsHost
             Console.WriteLine("ProductID: " + text);
             product.IdIcoLogoForAboutbox(out id);
             Console.WriteLine("IdIcoLogoForAboutbox: " + id);
+            PrintAboutBoxResources(type, id);
             package.Close();
             return 0;
+        }
+
+        /// <summary>
+        /// As Visual Studio does for a package with managed resources only: resolves the
+        /// InstalledProductRegistration values that begin with '#' from its "VSPackage" resources
+        /// and loads the About box icon by the id the package gave.
+        /// </summary>
+        static void PrintAboutBoxResources(Type type, uint iconId)
+        {
+            var registration = (InstalledProductRegistrationAttribute)Attribute.GetCustomAttribute(type, typeof(InstalledProductRegistrationAttribute));
+            var resources = new ResourceManager("VSPackage", type.Assembly);
+            foreach (var value in new[] { registration.ProductName, registration.ProductDetails })
+                if (value.StartsWith("#"))
+                    Console.WriteLine("Resource {0}: {1}", value, resources.GetString(value.Substring(1)));
+            var icon = (Icon)resources.GetObject(iconId.ToString());
+            Console.WriteLine("Resource {0}: icon {1}x{2}", iconId, icon.Width, icon.Height);
         }
 
         /// <summary>
