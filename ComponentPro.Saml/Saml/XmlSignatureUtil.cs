@@ -62,11 +62,16 @@ namespace ComponentPro.Saml
 
         /// <summary>
         /// Signs the element in place; <paramref name="insert"/> puts the new ds:Signature where
-        /// the element's schema wants it. A signature the element had before is replaced.
+        /// the element's schema wants it. A signature the element had before is replaced. An element
+        /// without a value for its ID attribute is refused: a reference to "#" names no element.
         /// </summary>
         public static XmlElement Sign(XmlElement element, string idAttribute, AsymmetricAlgorithm key, X509Certificate2 cert,
             Action<XmlElement, XmlElement> insert)
         {
+            string id = element.GetAttribute(idAttribute);
+            if (id.Length == 0)
+                throw new CryptographicException("The element has no " + idAttribute + " attribute to sign by.");
+
             XmlElement old = GetSignature(element);
             if (old != null)
                 element.RemoveChild(old);
@@ -76,7 +81,7 @@ namespace ComponentPro.Saml
             signedXml.SignedInfo.CanonicalizationMethod = SignedXml.XmlDsigExcC14NTransformUrl;
             signedXml.SignedInfo.SignatureMethod = RsaSha256Url;
 
-            Reference reference = new Reference("#" + element.GetAttribute(idAttribute));
+            Reference reference = new Reference("#" + id);
             reference.DigestMethod = Sha256Url;
             reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
             reference.AddTransform(new XmlDsigExcC14NTransform());
@@ -97,12 +102,13 @@ namespace ComponentPro.Saml
 
         /// <summary>
         /// Checks the element's own signature with the key, or with the certificate in its KeyInfo
-        /// when the key is null. Unsigned, tampered or foreign content gives false.
+        /// when the key is null. Unsigned, tampered or foreign content, or an element without its ID,
+        /// gives false.
         /// </summary>
         public static bool Validate(XmlElement element, string idAttribute, AsymmetricAlgorithm key)
         {
             XmlElement signature = GetSignature(element);
-            if (signature == null)
+            if (signature == null || element.GetAttribute(idAttribute).Length == 0)
                 return false;
 
             try

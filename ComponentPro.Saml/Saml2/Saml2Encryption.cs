@@ -26,7 +26,7 @@ namespace ComponentPro.Saml2
 
                 EncryptedData encryptedData = new EncryptedData();
                 encryptedData.Type = EncryptedXml.XmlEncElementUrl;
-                encryptedData.EncryptionMethod = new EncryptionMethod(method);
+                encryptedData.EncryptionMethod = new EncryptionMethod(CbcMethod(method));
                 encryptedData.CipherData = new CipherData(new EncryptedXml().EncryptData(element, sessionKey, false));
                 encryptedData.KeyInfo.AddClause(new KeyInfoEncryptedKey(encryptedKey));
 
@@ -41,7 +41,7 @@ namespace ComponentPro.Saml2
 
         /// <summary>
         /// Decrypts the wrapped element with the private key. A null method means the one the
-        /// EncryptedData names; another method than that one is refused.
+        /// EncryptedData names; a method of another cipher than that one is refused.
         /// </summary>
         public static XmlElement Decrypt(XmlElement wrapper, AsymmetricAlgorithm key, EncryptionMethod encryptionMethod)
         {
@@ -53,7 +53,7 @@ namespace ComponentPro.Saml2
             EncryptedData encryptedData = new EncryptedData();
             encryptedData.LoadXml(dataElement);
             string method = encryptedData.EncryptionMethod.KeyAlgorithm;
-            if (encryptionMethod != null && encryptionMethod.KeyAlgorithm != method)
+            if (encryptionMethod != null && CbcMethod(encryptionMethod.KeyAlgorithm) != CbcMethod(method))
                 throw new CryptographicException("The data is encrypted with " + method + ", not with " + encryptionMethod.KeyAlgorithm + ".");
 
             EncryptedKey encryptedKey = new EncryptedKey();

@@ -102,13 +102,13 @@ public class Form006Tests : IDisposable
 
     [Theory]
     [InlineData(0, "tripledes-cbc")]
-    [InlineData(7, "kw-aes256")]
-    public void EncryptThenDecryptByAutoDetectAndByMethod(int type, string method)
+    [InlineData(7, "aes256-cbc")]
+    public void EncryptThenDecryptByAutoDetectAndByMethod(int type, string cipher)
     {
         Set("cbxEncryptType", type);
         Assert.Contains("Saved EncryptedSamlResponse.xml", Click("btnEncrypt"));
         var encrypted = Data(Outputs[0]);
-        Assert.Contains("xmlenc#" + method + "\"", File.ReadAllText(encrypted));
+        Assert.Contains("xmlenc#" + cipher + "\"", File.ReadAllText(encrypted));
         Set("txtDecryptFile", encrypted);
         foreach (var decryptType in new[] { 0, type + 1 })
         {

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
+using System.Security.Cryptography.Xml;
 using System.Xml;
 using ComponentPro.Saml;
 using ComponentPro.Saml.Binding;
@@ -91,6 +92,37 @@ public class Saml1Tests
         Assert.False(Assertion.Validate(xml, cert));
         // A null certificate checks against the one in KeyInfo.
         Assert.False(new Assertion(xml).Validate(broken == "other certificate" ? cert : null));
+    }
+
+    /// <summary>Resolves any reference, "#" included, to the document's root.</summary>
+    class AnyIdSignedXml : SignedXml
+    {
+        public AnyIdSignedXml(XmlElement root) : base(root) { }
+        public override XmlElement GetIdElement(XmlDocument document, string idValue) => document.DocumentElement;
+    }
+
+    [Fact]
+    public void ElementWithoutItsIdIsNotSignedAndItsSignatureByEmptyIdIsFalse()
+    {
+        // 004's Signing tab with an assertion file signed as a Request: the assertion has no RequestID.
+        XmlElement xml = NewAssertion().GetXml();
+        var error = Assert.Throws<CryptographicException>(() => Request.Sign(xml, Key.PrivateKey, Key));
+        Assert.Contains("RequestID", error.Message);
+        Assert.False(SamlUtil.IsSigned(xml));
+
+        // A signature whose reference is "#" names no element, however it was made.
+        var signedXml = new AnyIdSignedXml(xml) { SigningKey = Key.PrivateKey };
+        var reference = new Reference("#");
+        reference.AddTransform(new XmlDsigEnvelopedSignatureTransform());
+        reference.AddTransform(new XmlDsigExcC14NTransform());
+        signedXml.AddReference(reference);
+        signedXml.ComputeSignature();
+        xml.AppendChild(xml.OwnerDocument.ImportNode(signedXml.GetXml(), true));
+        var check = new AnyIdSignedXml(xml);
+        check.LoadXml((XmlElement)xml.LastChild);
+        Assert.True(check.CheckSignature(Key.PublicKey.Key));
+        Assert.False(Request.Validate(xml, Cert));
+        Assert.False(new Request(xml).Validate(Cert));
     }
 
     [Theory]

@@ -27,18 +27,20 @@ public class Saml2RuleTests
     }
 
     [Theory]
-    [InlineData("tripledes-cbc", "aes128-cbc")]
-    [InlineData("kw-tripledes", "tripledes-cbc")]
-    [InlineData("aes128-cbc", "kw-aes128")]
-    [InlineData("kw-aes128", "aes192-cbc")]
-    [InlineData("aes192-cbc", "kw-aes192")]
-    [InlineData("kw-aes192", "aes256-cbc")]
-    [InlineData("aes256-cbc", "kw-aes256")]
-    [InlineData("kw-aes256", "aes256-cbc")]
-    public void EachMethodRoundTripsAndOnlyItsOwnMethodDecrypts(string method, string other)
+    [InlineData("tripledes-cbc", "tripledes-cbc", "aes128-cbc")]
+    [InlineData("kw-tripledes", "tripledes-cbc", "kw-aes128")]
+    [InlineData("aes128-cbc", "aes128-cbc", "kw-aes192")]
+    [InlineData("kw-aes128", "aes128-cbc", "aes192-cbc")]
+    [InlineData("aes192-cbc", "aes192-cbc", "kw-aes256")]
+    [InlineData("kw-aes192", "aes192-cbc", "aes256-cbc")]
+    [InlineData("aes256-cbc", "aes256-cbc", "kw-tripledes")]
+    [InlineData("kw-aes256", "aes256-cbc", "tripledes-cbc")]
+    public void EachMethodRoundTripsAndOnlyItsOwnCipherDecrypts(string method, string cipher, string other)
     {
         var assertion = NewAssertion();
         var xml = new EncryptedAssertion(assertion, Cert, new EncryptionMethod(Xmlenc + method)).GetXml();
+        // The EncryptedData names the block cipher really used, a key-wrap choice the cipher of its size.
+        Assert.Equal(Xmlenc + cipher, ((XmlElement)xml.GetElementsByTagName("EncryptionMethod", Xmlenc)[0]).GetAttribute("Algorithm"));
         var read = new EncryptedAssertion(xml);
 
         Assert.Equal(assertion.Id, read.Decrypt(Key.PrivateKey, null).Id);
