@@ -102,6 +102,9 @@ namespace ComponentPro {
 
 		protected override void OnFormClosing(FormClosingEventArgs e) {
 			base.OnFormClosing(e);
+			// The download's progress handler then cancels its WebClient, which would otherwise
+			// keep the process from ending.
+			Cancel = true;
 			if (ProcessClosing != null) {
 				ProcessClosing(this, EventArgs.Empty);
 			}

@@ -6,6 +6,7 @@ using System.IO.Compression;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using ComponentPro;
@@ -59,14 +60,19 @@ namespace Installer {
 						var name = context.Request.Url.AbsolutePath.TrimStart('/');
 						var file = Path.Combine(_site, name);
 						lock (_requests) _requests.Add(name);
-						if (_serve(name) && File.Exists(file)) {
-							var bytes = File.ReadAllBytes(file);
-							context.Response.ContentLength64 = bytes.Length;
-							context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-						} else {
-							context.Response.StatusCode = 404;
+						try {
+							if (_serve(name) && File.Exists(file)) {
+								using (var stream = File.OpenRead(file)) {
+									context.Response.ContentLength64 = stream.Length;
+									stream.CopyTo(context.Response.OutputStream);
+								}
+							} else {
+								context.Response.StatusCode = 404;
+							}
+							context.Response.Close();
+						} catch (Exception) {
+							// The client stopped its download.
 						}
-						context.Response.Close();
 					}
 				} catch (Exception) { }
 			}) { IsBackground = true }.Start();
@@ -158,16 +164,76 @@ namespace Installer {
 		}
 
 		[Fact]
-		public void ClosingTheWindowStopsBothWorkers() {
-			Zip("Alpha");
-			var release = new ManualResetEvent(false);
-			_serve = name => release.WaitOne();
-			RunWindow(Parameters("/vshelps 2017", "Alpha"), p => { lock (_requests) return _requests.Count == 1; });
-			release.Set();
-			Thread.Sleep(1500);
+		public void ClosingTheWindowMidDownloadStopsBothWorkersAndEndsTheProgram() {
+			// A large help, its download still running when the window's close button is pressed.
+			using (var big = File.Create(Path.Combine(_site, "Big.zip"))) big.SetLength(4L << 30);
+			Parameters("/vshelps 2017", "Big");
+			var start = new ProcessStartInfo("mono", "\"" + Path.Combine(TestSupport.OutputDir("002_ComponentPro"), "HelpInstaller.exe") + "\" /vshelps 2017") {
+				UseShellExecute = false,
+				WorkingDirectory = Path.Combine(_install, "Setup"),
+			};
+			start.EnvironmentVariables["MONO_IOMAP"] = "all";
+			using (var installer = Process.Start(start)) {
+				try {
+					var timeout = DateTime.Now.AddSeconds(60);
+					Func<bool> requested = () => { lock (_requests) return _requests.Contains("Big.zip"); };
+					while (!requested()) {
+						Assert.True(DateTime.Now < timeout, "timed out");
+						Thread.Sleep(100);
+					}
+					Thread.Sleep(1000);
+					Assert.Equal(1, X11.Close("Help Installer"));
+					Assert.True(installer.WaitForExit(5000), "the installer still runs 5 s after its window closed");
+				} finally {
+					if (!installer.HasExited) installer.Kill();
+				}
+			}
 
-			Assert.False(Directory.Exists(Help("Alpha")));
+			Assert.False(Directory.Exists(Help("Big")));
 			Assert.Equal("", ViewerLog("v2.3"));
+		}
+
+		/// <summary>Does what a window manager does for a window's close button: sends it WM_DELETE_WINDOW.</summary>
+		static class X11 {
+			[DllImport("libX11.so.6")] static extern IntPtr XOpenDisplay(IntPtr name);
+			[DllImport("libX11.so.6")] static extern IntPtr XDefaultRootWindow(IntPtr display);
+			[DllImport("libX11.so.6")] static extern int XQueryTree(IntPtr display, IntPtr window, out IntPtr root, out IntPtr parent, out IntPtr children, out int count);
+			[DllImport("libX11.so.6")] static extern int XFetchName(IntPtr display, IntPtr window, out IntPtr name);
+			[DllImport("libX11.so.6")] static extern IntPtr XInternAtom(IntPtr display, string name, bool onlyIfExists);
+			[DllImport("libX11.so.6")] static extern int XSendEvent(IntPtr display, IntPtr window, bool propagate, IntPtr mask, ref ClientMessage message);
+			[DllImport("libX11.so.6")] static extern int XFree(IntPtr data);
+			[DllImport("libX11.so.6")] static extern int XCloseDisplay(IntPtr display);
+
+			// XClientMessageEvent, padded to the size of an XEvent.
+			[StructLayout(LayoutKind.Sequential, Size = 192)]
+			struct ClientMessage {
+				public int Type;
+				public IntPtr Serial;
+				public int SendEvent;
+				public IntPtr Display, Window, MessageType;
+				public int Format;
+				public IntPtr Protocol;
+			}
+
+			/// <summary>Closes each top-level window of the title; returns how many there were.</summary>
+			public static int Close(string title) {
+				var display = XOpenDisplay(IntPtr.Zero);
+				XQueryTree(display, XDefaultRootWindow(display), out _, out _, out var children, out var count);
+				int closed = 0;
+				for (int i = 0; i < count; i++) {
+					var window = Marshal.ReadIntPtr(children, i * IntPtr.Size);
+					if (XFetchName(display, window, out var name) == 0) continue;
+					if (Marshal.PtrToStringAnsi(name) == title) {
+						var message = new ClientMessage { Type = 33, Window = window, MessageType = XInternAtom(display, "WM_PROTOCOLS", false), Format = 32, Protocol = XInternAtom(display, "WM_DELETE_WINDOW", false) };
+						XSendEvent(display, window, false, IntPtr.Zero, ref message);
+						closed++;
+					}
+					XFree(name);
+				}
+				XFree(children);
+				XCloseDisplay(display);
+				return closed;
+			}
 		}
 
 		[Fact]
