@@ -108,7 +108,8 @@ namespace ComponentPro.Saml
         public static bool Validate(XmlElement element, string idAttribute, AsymmetricAlgorithm key)
         {
             XmlElement signature = GetSignature(element);
-            if (signature == null || element.GetAttribute(idAttribute).Length == 0)
+            string id = element.GetAttribute(idAttribute);
+            if (signature == null || id.Length == 0)
                 return false;
 
             try
@@ -117,7 +118,7 @@ namespace ComponentPro.Saml
                 SignedXml signedXml = new RootSignedXml(element, idAttribute);
                 signedXml.LoadXml(GetSignature(element));
                 if (signedXml.SignedInfo.References.Count != 1 ||
-                    ((Reference)signedXml.SignedInfo.References[0]).Uri != "#" + element.GetAttribute(idAttribute))
+                    ((Reference)signedXml.SignedInfo.References[0]).Uri != "#" + id)
                     return false;
 
                 if (key != null)
