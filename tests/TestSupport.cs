@@ -29,18 +29,19 @@ static class TestSupport
         return Path.Combine(Root, part, "bin", configuration, "net48");
     }
 
+    /// <summary>How the README starts an exe: with mono and MONO_IOMAP=all, from the given folder.</summary>
+    public static ProcessStartInfo MonoStart(string exe, string args, string workingDir)
+    {
+        var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + args) { UseShellExecute = false, WorkingDirectory = workingDir };
+        start.EnvironmentVariables["MONO_IOMAP"] = "all";
+        return start;
+    }
+
     /// <summary>Runs an exe with mono, feeding it stdin, and returns what it printed.</summary>
     public static string RunMono(string exe, string stdin, string workingDir = null, IDictionary<string, string> env = null, string args = "")
     {
-        var start = new ProcessStartInfo("mono", "\"" + exe + "\" " + args)
-        {
-            UseShellExecute = false,
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            WorkingDirectory = workingDir ?? Path.GetDirectoryName(exe),
-        };
-        start.EnvironmentVariables["MONO_IOMAP"] = "all";
+        var start = MonoStart(exe, args, workingDir ?? Path.GetDirectoryName(exe));
+        start.RedirectStandardInput = start.RedirectStandardOutput = start.RedirectStandardError = true;
         if (env != null)
             foreach (var pair in env) start.EnvironmentVariables[pair.Key] = pair.Value;
         using (var process = Process.Start(start))

@@ -126,13 +126,17 @@ namespace Installer {
 			});
 			ui.SetApartmentState(ApartmentState.STA);
 			ui.Start();
+			WaitFor(() => progress != null && (bool)progress.Invoke(new Func<bool>(() => closeWhen(progress))));
+			progress.Invoke(new MethodInvoker(progress.Close));
+			Assert.True(ui.Join(10000), "the window did not close");
+		}
+
+		static void WaitFor(Func<bool> condition) {
 			var timeout = DateTime.Now.AddSeconds(60);
-			while (progress == null || !(bool)progress.Invoke(new Func<bool>(() => closeWhen(progress)))) {
+			while (!condition()) {
 				Assert.True(DateTime.Now < timeout, "timed out");
 				Thread.Sleep(100);
 			}
-			progress.Invoke(new MethodInvoker(progress.Close));
-			Assert.True(ui.Join(10000), "the window did not close");
 		}
 
 		static Control Find(Progress progress, string name) => progress.Controls.Find(name, true).Single();
@@ -168,19 +172,10 @@ namespace Installer {
 			// A large help, its download still running when the window's close button is pressed.
 			using (var big = File.Create(Path.Combine(_site, "Big.zip"))) big.SetLength(4L << 30);
 			Parameters("/vshelps 2017", "Big");
-			var start = new ProcessStartInfo("mono", "\"" + Path.Combine(TestSupport.OutputDir("002_ComponentPro"), "HelpInstaller.exe") + "\" /vshelps 2017") {
-				UseShellExecute = false,
-				WorkingDirectory = Path.Combine(_install, "Setup"),
-			};
-			start.EnvironmentVariables["MONO_IOMAP"] = "all";
-			using (var installer = Process.Start(start)) {
+			var exe = Path.Combine(TestSupport.OutputDir("002_ComponentPro"), "HelpInstaller.exe");
+			using (var installer = Process.Start(TestSupport.MonoStart(exe, "/vshelps 2017", Path.Combine(_install, "Setup")))) {
 				try {
-					var timeout = DateTime.Now.AddSeconds(60);
-					Func<bool> requested = () => { lock (_requests) return _requests.Contains("Big.zip"); };
-					while (!requested()) {
-						Assert.True(DateTime.Now < timeout, "timed out");
-						Thread.Sleep(100);
-					}
+					WaitFor(() => { lock (_requests) return _requests.Contains("Big.zip"); });
 					Thread.Sleep(1000);
 					Assert.Equal(1, X11.Close("Help Installer"));
 					Assert.True(installer.WaitForExit(5000), "the installer still runs 5 s after its window closed");
