@@ -23,12 +23,12 @@ namespace ComponentPro {
 		}
 
 		/// <summary>
-		/// Registers with both viewer 2.0 and 2.1 under the same catalog, since either may be
-		/// present.
+		/// Registers with both viewer 2.0 (2012's catalog) and 2.1 (2013's catalog), since either
+		/// may be present.
 		/// </summary>
 		public static void InstallHelpViewer20122013(IProgress progress, InstallerParameters parameters, string path) {
 			HelpInstaller.InstallHelpViewer(progress, parameters, "2.0", "VisualStudio11", path);
-			HelpInstaller.InstallHelpViewer(progress, parameters, "2.1", "VisualStudio11", path);
+			HelpInstaller.InstallHelpViewer(progress, parameters, "2.1", "VisualStudio12", path);
 		}
 
 		private static void InstallHelpViewer(IProgress progress, InstallerParameters parameters, string helpViewerVersion, string vsCatalogName, string path) {

@@ -47,7 +47,7 @@ namespace ComponentPro
 		}
 
 		/// <summary>
-		/// Returns false only on a nonzero exit code; output is then read and echoed to the
+		/// Returns false only on a nonzero exit code; output is then returned and echoed to the
 		/// console, otherwise it stays null.
 		/// </summary>
 		public static bool Execute(string fileName, string arguments, out string output, out int exitCode) 
@@ -60,9 +60,11 @@ namespace ComponentPro
 			processStart.UseShellExecute = false;
 
 			output = null;
-			Process process = Process.Start(processStart);
+			using Process process = Process.Start(processStart);
 
 			StreamReader reader = process.StandardOutput;
+			// Read before waiting: a child whose output fills the pipe would never exit.
+			string text = reader.ReadToEnd();
 			process.WaitForExit();
 
 			if(process.HasExited) 
@@ -70,7 +72,7 @@ namespace ComponentPro
 				exitCode = process.ExitCode;
 				if(process.ExitCode != 0) 
 				{
-					output = reader.ReadToEnd();
+					output = text;
 					Console.WriteLine(output);
 					return false;
 				}

@@ -232,6 +232,32 @@ namespace Installer {
 		}
 
 		[Fact]
+		public void Edition2013RegistersWithViewer21UnderItsOwnCatalog() {
+			Zip("Alpha");
+			var progress = new AnsweringProgress();
+			new MainProcess(progress, Parameters("/vshelps 2013", "Alpha")).Start();
+			Assert.True(progress.Completed.WaitOne(30000));
+
+			var msha = Help("") + "\\Alpha\\helpcontentsetup.msha";
+			Assert.Contains("/operation install /catalogName VisualStudio11 /locale en-US /sourceUri " + msha, ViewerLog("v2.0"));
+			Assert.Contains("/operation install /catalogName VisualStudio12 /locale en-US /sourceUri " + msha, ViewerLog("v2.1"));
+		}
+
+		// A help viewer that writes more than a pipe holds before it exits.
+		[Fact]
+		public void ExecuteReadsALongOutputWithoutHanging() {
+			string output = null;
+			int exitCode = 0;
+			bool succeeded = true;
+			var run = new Thread(() => succeeded = Util.Execute("sh", "-c \"yes help | head -c 100000; exit 3\"", out output, out exitCode)) { IsBackground = true };
+			run.Start();
+			Assert.True(run.Join(30000), "Execute hung on a full output pipe");
+			Assert.False(succeeded);
+			Assert.Equal(3, exitCode);
+			Assert.Equal(100000, output.Length);
+		}
+
+		[Fact]
 		public void UninstallDownloadsNothingAndUnregisters() {
 			var progress = new AnsweringProgress();
 			new MainProcess(progress, Parameters("/uninstall /vshelps 2010,2017", "Alpha")).Start();

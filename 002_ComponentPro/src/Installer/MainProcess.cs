@@ -36,11 +36,11 @@ namespace ComponentPro.Installer {
 					// Cancellation is only noticed when a progress event fires, so a stalled
 					// connection is not cancelled until more data arrives.
 					if (_progress.Cancel) {
+						// Setting Canceled before the event keeps the Waiting check below from
+						// marking the task Downloaded.
+						task.DownloadStatus = DownloadStatus.Canceled;
 						client.CancelAsync();
 						mn.Set();
-						// Setting Canceled here keeps the Waiting check below from marking the
-						// task Downloaded.
-						task.DownloadStatus = DownloadStatus.Canceled;
 					} else {
 						_progress.SetDownloadStatus(string.Format("Downloading {0} help...", fileName));
 						_progress.OnDownloadProgress(e.ProgressPercentage);
