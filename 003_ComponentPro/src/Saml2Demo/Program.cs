@@ -38,8 +38,8 @@ namespace Saml2Demo
         #region Entry point
 
         /// <summary>
-        /// Loops until the user enters 0; any input other than 0, 1 or 2 matches no case and the
-        /// menu is shown again.
+        /// Loops until the user enters 0 or input ends; any input other than 0, 1 or 2 matches no
+        /// case and the menu is shown again.
         /// </summary>
         static void Main()
         {
@@ -54,6 +54,7 @@ namespace Saml2Demo
                 switch (input)
                 {
                     case "0":
+                    case null:
                         return;
 
                     case "1":
@@ -206,7 +207,7 @@ namespace Saml2Demo
             Console.WriteLine("IDP's EntityDescriptor after signing: " + idpEntityDescriptor.GetXml().OuterXml);
 
             bool ret = idpEntityDescriptor.Validate();
-            MetadataMessage.Validate(xmlElement);
+            ret &= MetadataMessage.Validate(xmlElement);
 
             Console.WriteLine("Validation result: " + ret);
 
@@ -285,7 +286,7 @@ namespace Saml2Demo
             Console.WriteLine("SP's EntityDescriptor after signing: " + spEntityDescriptor.GetXml().OuterXml);
 
             bool ret = spEntityDescriptor.Validate();
-            MetadataMessage.Validate(xmlElement);
+            ret &= MetadataMessage.Validate(xmlElement);
 
             Console.WriteLine("Validation result: " + ret);
 
@@ -307,8 +308,8 @@ namespace Saml2Demo
         {
             Console.Write("Enter Metadata XML file path to read (leave blank to read the template file): ");
             String path = Console.ReadLine();
-            // An empty line selects the Metadata.xml template in the data folder.
-            if (path.Length == 0)
+            // An empty line, or the end of input, selects the Metadata.xml template in the data folder.
+            if (string.IsNullOrEmpty(path))
                 path = DataDir + "\\Metadata.xml";
 
             XmlDocument doc = new XmlDocument();
