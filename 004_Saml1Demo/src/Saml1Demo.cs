@@ -152,6 +152,7 @@ namespace Saml1Demo
             if (_exception)
             {
                 Close();
+                return;
             }
             // Fills the signing and verifying fields from stored settings. OnClosed writes them
             // back, so values persist between runs.
@@ -162,9 +163,12 @@ namespace Saml1Demo
         protected override void OnClosed(EventArgs e)
         {
             // Saves the current field values so that LoadSignConfig and LoadVerifyConfig restore
-            // them on the next start.
-            SaveSignConfig();
-            SaveVerifyConfig();
+            // them on the next start; nothing is saved when InitializeComponent threw.
+            if (!_exception)
+            {
+                SaveSignConfig();
+                SaveVerifyConfig();
+            }
             base.OnClosed(e);
         }
 
@@ -174,10 +178,10 @@ namespace Saml1Demo
         private void WriteLine(string str, Color color)
         {
             string line = str + "\r\n";
-            txtOutput.SelectionColor = color;
             // An empty selection at the end of the text, replaced by SelectedText, appends the
-            // line without touching earlier output.
+            // line without touching earlier output; its colour is set once the caret is there.
             txtOutput.SelectionStart = txtOutput.Text.Length;
+            txtOutput.SelectionColor = color;
             txtOutput.SelectedText = line;
             // Keeps the newest line visible as output grows.
             txtOutput.ScrollToCaret();
