@@ -532,10 +532,11 @@ namespace Saml2Demo
 		protected override void OnLoad(EventArgs e)
 		{
 			base.OnLoad(e);
-			// Close is requested, but the config loads below still run in the same call.
+			// Close is requested, and the config loads below are skipped.
 			if (_exception)
 			{
 				Close();
+				return;
 			}
 			LoadDecryptConfig();
 			LoadEncryptConfig();
@@ -546,25 +547,28 @@ namespace Saml2Demo
 
 		/// <summary>
 		/// Paths and combo indices are saved on every close, so the next run restores them through
-		/// the matching Load*Config calls in OnLoad.
+		/// the matching Load*Config calls in OnLoad; nothing is saved when InitializeComponent threw.
 		/// </summary>
 		protected override void OnClosed(EventArgs e)
 		{
-			SaveDecryptConfig();
-			SaveEncryptConfig();
-			SaveMetadataConfig();
-			SaveSignConfig();
-			SaveVerifyConfig();
+			if (!_exception)
+			{
+				SaveDecryptConfig();
+				SaveEncryptConfig();
+				SaveMetadataConfig();
+				SaveSignConfig();
+				SaveVerifyConfig();
+			}
 			base.OnClosed(e);
 		}
 
 		private void WriteLine(String str, Color color)
 		{
 			String str2 = str + "\r\n";
-			// Colour and caret are set before SelectedText, so the inserted text takes this colour
+			// Caret, then colour, are set before SelectedText, so the inserted text takes this colour
 			// and is appended at the end, not at the user's selection.
-			txtOutput.SelectionColor = color;
 			txtOutput.SelectionStart = txtOutput.Text.Length;
+			txtOutput.SelectionColor = color;
 			txtOutput.SelectedText = str2;
 			// Keeps the newest line visible as long outputs such as signed XML are appended.
 			txtOutput.ScrollToCaret();
