@@ -32,11 +32,11 @@ namespace Saml1Demo
             {
                 Console.Write("\r\n1 - Test assertion\r\n2 - Test SAML Request\r\n3 - Test SAML Response\r\n0 - Exit\r\n");
 
-                // If input ends, ReadLine returns null, which matches no case, so the menu repeats
-                // indefinitely.
+                // If input ends, ReadLine returns null, which ends the program like "0".
                 switch (Console.ReadLine())
                 {
                     case "0":
+                    case null:
                         return;
                     case "1":
                         TestAssertion();
