@@ -40,10 +40,12 @@ namespace Saml2Demo
           "\r\n6 - Decrypt SAML Utility" +
           "\r\n0 - Exit\r\n");
         var s = Console.ReadLine();
-        // Any input other than the listed digits falls through and the menu is shown again.
+        // Any input other than the listed digits falls through and the menu is shown again; the
+        // end of input (null) ends the program like "0".
         switch (s)
         {
           case "0":
+          case null:
             return;
           case "1":
             TestAssertion();
