@@ -54,7 +54,7 @@ namespace ComponentPro
 
         protected void Log(string category, Exception error)
         {
-            Log(LogLevel.Error, category, error.ToString());
+            Log(LogLevel.Error, category, "{0}", error.ToString());
         }
 
         /// <summary>
@@ -130,6 +130,7 @@ namespace ComponentPro
             }
             // The default (unnamed) value of the key is expected to hold the assembly folder path.
             _rootFolderPath = (string)subKey.GetValue(null);
+            subKey.Close();
             if (!String.IsNullOrEmpty(_rootFolderPath))
             {
                 // Goes up two levels from the registered folder, so a value like "C:\X\bin\Net2_0"
