@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Starts the help installer (002_ComponentPro) here, where Visual Studio's help viewers and the
+# Starts the help installer (HelpInstaller/) here, where Visual Studio's help viewers and the
 # vendor's download site are absent. It lays out a sample install folder, serves its help zips
 # from a local web server (python3 -m http.server on 127.0.0.1), points %programfiles% at copies
 # of the help viewer stand-in (help-viewer.sh) and runs the built HelpInstaller.exe with mono
@@ -10,12 +10,12 @@
 # (default the same; a name not in HELP_ZIPS gives a 404). HELP_DEMO_DIR is the sample's folder.
 set -euo pipefail
 stubs="$(cd "$(dirname "$0")" && pwd)"
-exe="$stubs/../002_ComponentPro/bin/${CONFIGURATION:-Debug}/net48/HelpInstaller.exe"
+exe="$stubs/../HelpInstaller/bin/${CONFIGURATION:-Debug}/net48/HelpInstaller.exe"
 demo="${HELP_DEMO_DIR:-${TMPDIR:-/tmp}/help-installer-demo}"
 zips="${HELP_ZIPS:-Alpha Beta}"
 pages="${HELP_PAGES:-$zips}"
 install="$demo/Sample Product"
-[ -f "$exe" ] || dotnet build "$stubs/../002_ComponentPro/HelpInstaller.csproj" -c "${CONFIGURATION:-Debug}"
+[ -f "$exe" ] || dotnet build "$stubs/../HelpInstaller/HelpInstaller.csproj" -c "${CONFIGURATION:-Debug}"
 
 # The help viewers, found under %programfiles%\Microsoft Help Viewer\v<version>.
 pf="$demo/Program Files"

@@ -172,7 +172,7 @@ namespace Installer {
 			// A large help, its download still running when the window's close button is pressed.
 			using (var big = File.Create(Path.Combine(_site, "Big.zip"))) big.SetLength(4L << 30);
 			Parameters("/vshelps 2017", "Big");
-			var exe = Path.Combine(TestSupport.OutputDir("002_ComponentPro"), "HelpInstaller.exe");
+			var exe = Path.Combine(TestSupport.OutputDir("HelpInstaller"), "HelpInstaller.exe");
 			using (var installer = Process.Start(TestSupport.MonoStart(exe, "/vshelps 2017", Path.Combine(_install, "Setup")))) {
 				try {
 					WaitFor(() => { lock (_requests) return _requests.Contains("Big.zip"); });

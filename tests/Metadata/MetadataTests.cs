@@ -8,11 +8,11 @@ using Xunit;
 
 public class MetadataTests
 {
-    static string Exe { get { return Path.Combine(TestSupport.OutputDir("003_ComponentPro"), "Saml2MetadataDemo.exe"); } }
+    static string Exe { get { return Path.Combine(TestSupport.OutputDir("Saml2MetadataDemo"), "Saml2MetadataDemo.exe"); } }
 
     static X509Certificate2 Cert(string file, string password = null)
     {
-        var path = Path.Combine(TestSupport.Root, "003_ComponentPro", "Data", file);
+        var path = Path.Combine(TestSupport.Root, "Saml2MetadataDemo", "Data", file);
         return password == null ? new X509Certificate2(path) : new X509Certificate2(path, password);
     }
 

@@ -12,17 +12,17 @@ using ComponentPro.Saml1.Binding;
 using Xunit;
 using Attribute = ComponentPro.Saml1.Attribute;
 
-/// <summary>Jobs 8-10: the SAML 1.1 console demo (005) as the README starts it, and the library rules its jobs rest on.</summary>
+/// <summary>The SAML 1.1 console demo (005) as the README starts it, and the library rules its jobs rest on.</summary>
 public class Saml1Tests
 {
-    static string Demo(string file) => Path.Combine(TestSupport.Root, "005_ComponentPro", file);
+    static string Demo(string file) => Path.Combine(TestSupport.Root, "Saml1Demo", file);
     static readonly X509Certificate2 Key = new X509Certificate2(Demo("PKey.pfx"), "password");
     static readonly X509Certificate2 Cert = new X509Certificate2(Demo("selfcert.cer"));
 
     [Fact]
     public void MenuCreatesSignsAndValidatesEachObject()
     {
-        string output = TestSupport.RunMono(Path.Combine(TestSupport.OutputDir("005_ComponentPro"), "Saml1Demo.exe"), "1\n2\n3\n0\n");
+        string output = TestSupport.RunMono(Path.Combine(TestSupport.OutputDir("Saml1Demo"), "Saml1Demo.exe"), "1\n2\n3\n0\n");
         foreach (string line in new[] { "Assertion XML: <saml:Assertion", "Signed XML: <saml:Assertion", "\nValidation result: True",
             "Request XML: <samlp:Request", "Signed Request XML: <samlp:Request", "Request Validation result: True",
             "Response XML: <samlp:Response", "Signed Response XML: <samlp:Response", "Response Validation result: True" })
@@ -76,7 +76,7 @@ public class Saml1Tests
         if (broken == "tampered")
             xml.SetAttribute("Issuer", "urn:other");
         if (broken == "other certificate")
-            cert = new X509Certificate2(Path.Combine(TestSupport.Root, "003_ComponentPro", "Data", "Idp_Cert.cer"));
+            cert = new X509Certificate2(Path.Combine(TestSupport.Root, "Saml2MetadataDemo", "Data", "Idp_Cert.cer"));
         if (broken == "reference to another ID")
         {
             // The signed assertion, moved whole into a response that carries its signature.

@@ -2,16 +2,16 @@ using System;
 using System.IO;
 using Xunit;
 
-/// <summary>Jobs 11-16: the SAML 2.0 console demo (007), run with mono the way the README starts it.</summary>
+/// <summary>The SAML 2.0 console demo (007), run with mono the way the README starts it.</summary>
 public class Saml2DemoTests : IDisposable
 {
     const string AssertionXml = "<saml:Assertion xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_a1\" Version=\"2.0\" IssueInstant=\"2024-01-01T00:00:00Z\"><saml:Issuer>http://idp.example.com</saml:Issuer><saml:Subject><saml:NameID>jane</saml:NameID></saml:Subject></saml:Assertion>";
     const string RequestXml = "<samlp:AuthnRequest xmlns:samlp=\"urn:oasis:names:tc:SAML:2.0:protocol\" xmlns:saml=\"urn:oasis:names:tc:SAML:2.0:assertion\" ID=\"_r1\" Version=\"2.0\" IssueInstant=\"2024-01-01T00:00:00Z\"><saml:Issuer>http://sp.example.com</saml:Issuer></samlp:AuthnRequest>";
 
     readonly string _dir = Path.Combine(Path.GetTempPath(), "saml2-" + Guid.NewGuid().ToString("N"));
-    static string Exe => Path.Combine(TestSupport.OutputDir("007_ComponentPro"), "Saml2ConsoleDemo.exe");
-    static string Pfx => Path.Combine(TestSupport.OutputDir("007_ComponentPro"), "PKey.pfx");
-    static string Cer => Path.Combine(TestSupport.OutputDir("007_ComponentPro"), "selfcert.cer");
+    static string Exe => Path.Combine(TestSupport.OutputDir("Saml2Demo"), "Saml2ConsoleDemo.exe");
+    static string Pfx => Path.Combine(TestSupport.OutputDir("Saml2Demo"), "PKey.pfx");
+    static string Cer => Path.Combine(TestSupport.OutputDir("Saml2Demo"), "selfcert.cer");
 
     public Saml2DemoTests() { Directory.CreateDirectory(_dir); }
     public void Dispose() { Directory.Delete(_dir, true); }

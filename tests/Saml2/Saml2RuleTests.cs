@@ -15,8 +15,8 @@ public class Saml2RuleTests
 {
     const string Xmlenc = "http://www.w3.org/2001/04/xmlenc#";
     const string Success = "urn:oasis:names:tc:SAML:2.0:status:Success";
-    static readonly X509Certificate2 Key = new X509Certificate2(Path.Combine(TestSupport.Root, "007_ComponentPro", "PKey.pfx"), "password");
-    static readonly X509Certificate2 Cert = new X509Certificate2(Path.Combine(TestSupport.Root, "007_ComponentPro", "selfcert.cer"));
+    static readonly X509Certificate2 Key = new X509Certificate2(Path.Combine(TestSupport.Root, "Saml2Demo", "PKey.pfx"), "password");
+    static readonly X509Certificate2 Cert = new X509Certificate2(Path.Combine(TestSupport.Root, "Saml2Demo", "selfcert.cer"));
 
     static Assertion NewAssertion()
     {
@@ -61,7 +61,7 @@ public class Saml2RuleTests
         changed.FirstChild.InnerText = "http://evil.example.com";
         Assert.False(Assertion.Validate(changed, Cert));
 
-        var foreign = new X509Certificate2(Path.Combine(TestSupport.Root, "003_ComponentPro", "Data", "Idp_PKey.pfx"), "password");
+        var foreign = new X509Certificate2(Path.Combine(TestSupport.Root, "Saml2MetadataDemo", "Data", "Idp_PKey.pfx"), "password");
         var message = new Response { Issuer = new Issuer("http://idp.example.com"), Status = new Status(Success, null) }.GetXml();
         SamlMessageUtil.Sign(message, foreign.PrivateKey, foreign);
         Assert.True(SamlMessageUtil.Validate(message, null));

@@ -7,13 +7,13 @@ using System.Reflection.Emit;
 using Xunit;
 
 /// <summary>
-/// Jobs 1-3: the real package, sited by the VsHost example run the way the README starts it, each
+/// The real package, sited by the VsHost example run the way the README starts it, each
 /// run with its own registry folder, temp folder and product root.
 /// </summary>
 public class VsPackageTests : IDisposable
 {
     const string Key = @"SOFTWARE\Wow6432Node\Microsoft\.NETFramework\AssemblyFolders\";
-    readonly string _dir = Path.Combine(Path.GetTempPath(), "vs001-" + Guid.NewGuid().ToString("N"));
+    readonly string _dir = Path.Combine(Path.GetTempPath(), "VsHost-" + Guid.NewGuid().ToString("N"));
 
     public void Dispose() { if (Directory.Exists(_dir)) Directory.Delete(_dir, true); }
 
@@ -32,7 +32,7 @@ public class VsPackageTests : IDisposable
     {
         var env = new Dictionary<string, string> { ["MONO_REGISTRY_PATH"] = Path.Combine(_dir, "registry"), ["TMPDIR"] = Path.Combine(_dir, "tmp") };
         Directory.CreateDirectory(env["TMPDIR"]);
-        return TestSupport.RunMono(Path.Combine(TestSupport.OutputDir("001_ComponentPro/example/VsHost"), "VsHost.exe"), "", null, env, args);
+        return TestSupport.RunMono(Path.Combine(TestSupport.OutputDir("ComponentVsPackage/example/VsHost"), "VsHost.exe"), "", null, env, args);
     }
 
     [Fact]
@@ -128,7 +128,7 @@ public class VsPackageTests : IDisposable
     [InlineData("NoSuchPackage", null)]
     public void VsPackageIdsByName(string name, string id)
     {
-        var package = Assembly.LoadFrom(Path.Combine(TestSupport.OutputDir("001_ComponentPro"), "ComponentVsPackage.dll"));
+        var package = Assembly.LoadFrom(Path.Combine(TestSupport.OutputDir("ComponentVsPackage"), "ComponentVsPackage.dll"));
         var byName = package.GetType("ComponentPro.VsPackageIds", true).GetMethod("ByName");
         Assert.Equal(id, byName.Invoke(null, new object[] { name }));
     }

@@ -6,20 +6,20 @@ using Microsoft.Win32;
 using Xunit;
 
 /// <summary>
-/// Jobs 19-23: the SAML 1.1 form demo (004). The real form is created in an application domain
+/// The SAML 1.1 form demo (004). The real form is created in an application domain
 /// based in 004's output folder, as when its exe runs, so it finds the Data folder beside the exe.
 /// Its backslash paths need MONO_IOMAP=all in the test process.
 /// </summary>
-public class Form004Tests : IDisposable
+public class Saml1DemoFormTests : IDisposable
 {
     const string SettingsKey = @"Software\ComponentPro\Saml1DemoForm";
-    static readonly string Dir = TestSupport.OutputDir("004_Saml1Demo");
+    static readonly string Dir = TestSupport.OutputDir("Saml1DemoForm");
     readonly bool _hadSettings = Registry.CurrentUser.OpenSubKey(SettingsKey) != null;
-    readonly string _temp = Path.Combine(Path.GetTempPath(), "form004-" + Guid.NewGuid().ToString("N"));
+    readonly string _temp = Path.Combine(Path.GetTempPath(), "Saml1DemoForm-" + Guid.NewGuid().ToString("N"));
     readonly AppDomain _domain = AppDomain.CreateDomain("Saml1DemoForm", null, new AppDomainSetup { ApplicationBase = Dir });
     FormDriver _form;
 
-    public Form004Tests()
+    public Saml1DemoFormTests()
     {
         Assert.Equal("all", Environment.GetEnvironmentVariable("MONO_IOMAP"));
         Directory.CreateDirectory(_temp);

@@ -9,20 +9,20 @@ using Microsoft.Win32;
 using Xunit;
 
 /// <summary>
-/// Jobs 24-30: the SAML 2.0 form demo (006). The real form is created with its WorkingDir set to
+/// The SAML 2.0 form demo (006). The real form is created with its WorkingDir set to
 /// 006's output folder, as when its exe runs there, and driven by control names. Its backslash
 /// paths need MONO_IOMAP=all in the test process. Each test starts without the form's registry
 /// settings and removes them and the files the form wrote.
 /// </summary>
-public class Form006Tests : IDisposable
+public class Saml2DemoFormTests : IDisposable
 {
     const string SettingsKey = @"Software\ComponentPro\Saml2DemoForm";
-    static readonly string Dir = TestSupport.OutputDir("006_Saml2Demo");
+    static readonly string Dir = TestSupport.OutputDir("Saml2DemoForm");
     static readonly string[] Outputs = { "Saml2Encrypt/EncryptedSamlResponse.xml", "Saml2Decrypt/DecryptedSamlResponse.xml", "Saml2Sign/Out_SignedSamlResponse.xml" };
-    readonly string _temp = Path.Combine(Path.GetTempPath(), "form006-" + Guid.NewGuid().ToString("N"));
+    readonly string _temp = Path.Combine(Path.GetTempPath(), "Saml2DemoForm-" + Guid.NewGuid().ToString("N"));
     Form _form;
 
-    public Form006Tests()
+    public Saml2DemoFormTests()
     {
         Assert.Equal("all", Environment.GetEnvironmentVariable("MONO_IOMAP"));
         Registry.CurrentUser.DeleteSubKeyTree(SettingsKey, false);
