@@ -238,7 +238,7 @@ namespace Saml1Demo
         private Button btnTestProtocolSignature;
         private Label label4;
         private Button btnTestProtocol;
-        private TabPage tabPage1;
+        private TabPage tabPageVerifying;
         private Button btnOutput;
         private TextBox txtSignOutput;
         private Label lblOutput;
@@ -258,7 +258,7 @@ namespace Saml1Demo
         private ComboBox cbxVerifyType;
         private Label label8;
         private Button btnVerify;
-        private Button btnVerifyCertInputBrowse;
+        private Button btnVerifyFileBrowse;
         private TextBox txtVerifyFile;
         private Label label9;
         private Button btnVerifyCertBrowse;
@@ -273,12 +273,12 @@ namespace Saml1Demo
             this.label1 = new System.Windows.Forms.Label();
             this.txtOutput = new System.Windows.Forms.RichTextBox();
             this.tabControl = new System.Windows.Forms.TabControl();
-            this.tabPage1 = new System.Windows.Forms.TabPage();
+            this.tabPageVerifying = new System.Windows.Forms.TabPage();
             this.label7 = new System.Windows.Forms.Label();
             this.cbxVerifyType = new System.Windows.Forms.ComboBox();
             this.label8 = new System.Windows.Forms.Label();
             this.btnVerify = new System.Windows.Forms.Button();
-            this.btnVerifyCertInputBrowse = new System.Windows.Forms.Button();
+            this.btnVerifyFileBrowse = new System.Windows.Forms.Button();
             this.txtVerifyFile = new System.Windows.Forms.TextBox();
             this.label9 = new System.Windows.Forms.Label();
             this.btnVerifyCertBrowse = new System.Windows.Forms.Button();
@@ -306,7 +306,7 @@ namespace Saml1Demo
             this.btnBrowseKeystore = new System.Windows.Forms.Button();
             this.txtSignKeystore = new System.Windows.Forms.TextBox();
             this.lblKeystore = new System.Windows.Forms.Label();
-            this.tabPage1.SuspendLayout();
+            this.tabPageVerifying.SuspendLayout();
             this.tabPageAssertion.SuspendLayout();
             this.tabPageProtocol.SuspendLayout();
             this.tabPageSigning.SuspendLayout();
@@ -376,25 +376,25 @@ namespace Saml1Demo
             this.tabPageAssertion,
             this.tabPageProtocol,
             this.tabPageSigning,
-            this.tabPage1});
+            this.tabPageVerifying});
             // 
-            // tabPage1
+            // tabPageVerifying
             // 
-            this.tabPage1.Controls.Add(this.label7);
-            this.tabPage1.Controls.Add(this.cbxVerifyType);
-            this.tabPage1.Controls.Add(this.label8);
-            this.tabPage1.Controls.Add(this.btnVerify);
-            this.tabPage1.Controls.Add(this.btnVerifyCertInputBrowse);
-            this.tabPage1.Controls.Add(this.txtVerifyFile);
-            this.tabPage1.Controls.Add(this.label9);
-            this.tabPage1.Controls.Add(this.btnVerifyCertBrowse);
-            this.tabPage1.Controls.Add(this.txtVerifyCert);
-            this.tabPage1.Controls.Add(this.label10);
-            this.tabPage1.Location = new System.Drawing.Point(0, 0);
-            this.tabPage1.Name = "tabPage1";
-            this.tabPage1.Size = new System.Drawing.Size(0, 0);
-            this.tabPage1.TabIndex = 3;
-            this.tabPage1.Text = "Verifying Signature";
+            this.tabPageVerifying.Controls.Add(this.label7);
+            this.tabPageVerifying.Controls.Add(this.cbxVerifyType);
+            this.tabPageVerifying.Controls.Add(this.label8);
+            this.tabPageVerifying.Controls.Add(this.btnVerify);
+            this.tabPageVerifying.Controls.Add(this.btnVerifyFileBrowse);
+            this.tabPageVerifying.Controls.Add(this.txtVerifyFile);
+            this.tabPageVerifying.Controls.Add(this.label9);
+            this.tabPageVerifying.Controls.Add(this.btnVerifyCertBrowse);
+            this.tabPageVerifying.Controls.Add(this.txtVerifyCert);
+            this.tabPageVerifying.Controls.Add(this.label10);
+            this.tabPageVerifying.Location = new System.Drawing.Point(0, 0);
+            this.tabPageVerifying.Name = "tabPageVerifying";
+            this.tabPageVerifying.Size = new System.Drawing.Size(0, 0);
+            this.tabPageVerifying.TabIndex = 3;
+            this.tabPageVerifying.Text = "Verifying Signature";
             // 
             // label7
             // 
@@ -440,14 +440,14 @@ namespace Saml1Demo
             this.btnVerify.Text = "Verify";
             this.btnVerify.Click += new System.EventHandler(this.btnVerify_Click);
             // 
-            // btnVerifyCertInputBrowse
+            // btnVerifyFileBrowse
             // 
-            this.btnVerifyCertInputBrowse.Location = new System.Drawing.Point(616, 72);
-            this.btnVerifyCertInputBrowse.Name = "btnVerifyCertInputBrowse";
-            this.btnVerifyCertInputBrowse.Size = new System.Drawing.Size(29, 21);
-            this.btnVerifyCertInputBrowse.TabIndex = 28;
-            this.btnVerifyCertInputBrowse.Text = "...";
-            this.btnVerifyCertInputBrowse.Click += new System.EventHandler(this.btnVerifyBrowseSamlAssertion_Click);
+            this.btnVerifyFileBrowse.Location = new System.Drawing.Point(616, 72);
+            this.btnVerifyFileBrowse.Name = "btnVerifyFileBrowse";
+            this.btnVerifyFileBrowse.Size = new System.Drawing.Size(29, 21);
+            this.btnVerifyFileBrowse.TabIndex = 28;
+            this.btnVerifyFileBrowse.Text = "...";
+            this.btnVerifyFileBrowse.Click += new System.EventHandler(this.btnVerifyBrowseSamlAssertion_Click);
             // 
             // txtVerifyFile
             // 
@@ -714,8 +714,8 @@ namespace Saml1Demo
             this.Name = "Saml1Demo";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.Text = "UltimateSaml SAML v1.x Demo";
-            this.tabPage1.ResumeLayout(false);
-            this.tabPage1.PerformLayout();
+            this.tabPageVerifying.ResumeLayout(false);
+            this.tabPageVerifying.PerformLayout();
             this.tabPageAssertion.ResumeLayout(false);
             this.tabPageAssertion.PerformLayout();
             this.tabPageProtocol.ResumeLayout(false);

@@ -88,12 +88,12 @@ namespace Saml2Demo
 		private Button btnSignBrowseFile;
 		private TextBox txtSignFile;
 		private Label label13;
-		private Button btnSignFileBrowse;
+		private Button btnSignBrowseCert;
 		private TextBox txtSignCert;
 		private Label label14;
 		private Label label15;
 		private Button btnVerify;
-		private Button txtVerifyBrowseFile;
+		private Button btnVerifyBrowseFile;
 		private TextBox txtVerifyFile;
 		private Label label16;
 		private Button btnVerifyBrowseCert;
@@ -382,12 +382,12 @@ namespace Saml2Demo
 				LoadDecryptCertificate();
 				XmlDocument xmlDoc = LoadXmlDocument(txtDecryptFile.Text);
 
-				XmlElement decryptedX509XmlElement = DecryptAssertion(xmlDoc.DocumentElement);
+				XmlElement decryptedXmlElement = DecryptAssertion(xmlDoc.DocumentElement);
 
-				WriteLine(decryptedX509XmlElement.OuterXml, XmlColor);
+				WriteLine(decryptedXmlElement.OuterXml, XmlColor);
 				// Saves the owner document of the decrypted element, not xmlDoc. Whether these are
 				// the same document depends on DecryptToXmlElement.
-				SaveXmlDocument(decryptedX509XmlElement.OwnerDocument, txtDecryptFileOut.Text);
+				SaveXmlDocument(decryptedXmlElement.OwnerDocument, txtDecryptFileOut.Text);
 			} 
 			catch (Exception ex) 
 			{
@@ -564,12 +564,12 @@ namespace Saml2Demo
 
 		private void WriteLine(String str, Color color)
 		{
-			String str2 = str + "\r\n";
+			String line = str + "\r\n";
 			// Caret, then colour, are set before SelectedText, so the inserted text takes this colour
 			// and is appended at the end, not at the user's selection.
 			txtOutput.SelectionStart = txtOutput.Text.Length;
 			txtOutput.SelectionColor = color;
-			txtOutput.SelectedText = str2;
+			txtOutput.SelectedText = line;
 			// Keeps the newest line visible as long outputs such as signed XML are appended.
 			txtOutput.ScrollToCaret();
 		}
@@ -638,7 +638,7 @@ namespace Saml2Demo
 			this.tabPageVerify = new System.Windows.Forms.TabPage();
 			this.label15 = new System.Windows.Forms.Label();
 			this.btnVerify = new System.Windows.Forms.Button();
-			this.txtVerifyBrowseFile = new System.Windows.Forms.Button();
+			this.btnVerifyBrowseFile = new System.Windows.Forms.Button();
 			this.txtVerifyFile = new System.Windows.Forms.TextBox();
 			this.label16 = new System.Windows.Forms.Label();
 			this.btnVerifyBrowseCert = new System.Windows.Forms.Button();
@@ -680,7 +680,7 @@ namespace Saml2Demo
 			this.btnSignBrowseFile = new System.Windows.Forms.Button();
 			this.txtSignFile = new System.Windows.Forms.TextBox();
 			this.label13 = new System.Windows.Forms.Label();
-			this.btnSignFileBrowse = new System.Windows.Forms.Button();
+			this.btnSignBrowseCert = new System.Windows.Forms.Button();
 			this.txtSignCert = new System.Windows.Forms.TextBox();
 			this.label14 = new System.Windows.Forms.Label();
 			this.tabPageVerify.SuspendLayout();
@@ -864,7 +864,7 @@ namespace Saml2Demo
 			// 
 			this.tabPageVerify.Controls.Add(this.label15);
 			this.tabPageVerify.Controls.Add(this.btnVerify);
-			this.tabPageVerify.Controls.Add(this.txtVerifyBrowseFile);
+			this.tabPageVerify.Controls.Add(this.btnVerifyBrowseFile);
 			this.tabPageVerify.Controls.Add(this.txtVerifyFile);
 			this.tabPageVerify.Controls.Add(this.label16);
 			this.tabPageVerify.Controls.Add(this.btnVerifyBrowseCert);
@@ -894,14 +894,14 @@ namespace Saml2Demo
 			this.btnVerify.Text = "Verify";
 			this.btnVerify.Click += new System.EventHandler(this.btnVerify_Click);
 			// 
-			// txtVerifyBrowseFile
+			// btnVerifyBrowseFile
 			// 
-			this.txtVerifyBrowseFile.Location = new System.Drawing.Point(570, 76);
-			this.txtVerifyBrowseFile.Name = "txtVerifyBrowseFile";
-			this.txtVerifyBrowseFile.Size = new System.Drawing.Size(29, 21);
-			this.txtVerifyBrowseFile.TabIndex = 28;
-			this.txtVerifyBrowseFile.Text = "...";
-			this.txtVerifyBrowseFile.Click += new System.EventHandler(this.btnVerifyBrowseSamlAssertion_Click);
+			this.btnVerifyBrowseFile.Location = new System.Drawing.Point(570, 76);
+			this.btnVerifyBrowseFile.Name = "btnVerifyBrowseFile";
+			this.btnVerifyBrowseFile.Size = new System.Drawing.Size(29, 21);
+			this.btnVerifyBrowseFile.TabIndex = 28;
+			this.btnVerifyBrowseFile.Text = "...";
+			this.btnVerifyBrowseFile.Click += new System.EventHandler(this.btnVerifyBrowseSamlAssertion_Click);
 			// 
 			// txtVerifyFile
 			// 
@@ -1213,7 +1213,7 @@ namespace Saml2Demo
 			this.tabPageSign.Controls.Add(this.btnSignBrowseFile);
 			this.tabPageSign.Controls.Add(this.txtSignFile);
 			this.tabPageSign.Controls.Add(this.label13);
-			this.tabPageSign.Controls.Add(this.btnSignFileBrowse);
+			this.tabPageSign.Controls.Add(this.btnSignBrowseCert);
 			this.tabPageSign.Controls.Add(this.txtSignCert);
 			this.tabPageSign.Controls.Add(this.label14);
 			this.tabPageSign.Location = new System.Drawing.Point(0, 0);
@@ -1307,14 +1307,14 @@ namespace Saml2Demo
 			this.label13.TabIndex = 30;
 			this.label13.Text = "SAML XML file:";
 			// 
-			// btnSignFileBrowse
+			// btnSignBrowseCert
 			// 
-			this.btnSignFileBrowse.Location = new System.Drawing.Point(396, 50);
-			this.btnSignFileBrowse.Name = "btnSignFileBrowse";
-			this.btnSignFileBrowse.Size = new System.Drawing.Size(29, 21);
-			this.btnSignFileBrowse.TabIndex = 28;
-			this.btnSignFileBrowse.Text = "...";
-			this.btnSignFileBrowse.Click += new System.EventHandler(this.btnSignBrowseKeystore_Click);
+			this.btnSignBrowseCert.Location = new System.Drawing.Point(396, 50);
+			this.btnSignBrowseCert.Name = "btnSignBrowseCert";
+			this.btnSignBrowseCert.Size = new System.Drawing.Size(29, 21);
+			this.btnSignBrowseCert.TabIndex = 28;
+			this.btnSignBrowseCert.Text = "...";
+			this.btnSignBrowseCert.Click += new System.EventHandler(this.btnSignBrowseKeystore_Click);
 			// 
 			// txtSignCert
 			// 
@@ -1407,11 +1407,11 @@ namespace Saml2Demo
 			{
 				LoadEncryptCertificate();
 				XmlDocument xmlDoc = LoadXmlDocument(txtEncryptXmlFile.Text);
-				XmlElement decryptedX509XmlElement = EncryptAssertion(xmlDoc.DocumentElement);
-				WriteLine(decryptedX509XmlElement.OuterXml, XmlColor);
+				XmlElement encryptedXmlElement = EncryptAssertion(xmlDoc.DocumentElement);
+				WriteLine(encryptedXmlElement.OuterXml, XmlColor);
 				// Saves the owner document of the element returned by EncryptAssertion, not the
 				// loaded xmlDoc, so the output holds the encrypted form.
-				SaveXmlDocument(decryptedX509XmlElement.OwnerDocument, txtEncryptOutput.Text);
+				SaveXmlDocument(encryptedXmlElement.OwnerDocument, txtEncryptOutput.Text);
 			} 
 			catch (Exception ex) 
 			{
