@@ -27,7 +27,7 @@ namespace ComponentPro.Installer {
 		/// </summary>
 		private void DownloadHelpFile(InstallerTaskInfo task) {
 			Exception err = null;
-			ManualResetEvent mn = new ManualResetEvent(false);
+			ManualResetEvent downloadDone = new ManualResetEvent(false);
 			string fileName = task.Name;
 
 			WebClient client = new WebClient();
@@ -40,7 +40,7 @@ namespace ComponentPro.Installer {
 						// marking the task Downloaded.
 						task.DownloadStatus = DownloadStatus.Canceled;
 						client.CancelAsync();
-						mn.Set();
+						downloadDone.Set();
 					} else {
 						_progress.SetDownloadStatus(string.Format("Downloading {0} help...", fileName));
 						_progress.OnDownloadProgress(e.ProgressPercentage);
@@ -52,10 +52,10 @@ namespace ComponentPro.Installer {
 					if (e.Error != null) {
 						err = e.Error;
 					};
-					mn.Set();
+					downloadDone.Set();
 				};
 
-			mn.Reset();
+			downloadDone.Reset();
 
 			var url = task.FileUrl;
 
@@ -63,14 +63,14 @@ namespace ComponentPro.Installer {
 			// matching the FilePath built in AddInstallHelpTasks.
 			int begin = url.LastIndexOf('/');
 			fileName = url.Substring(begin + 1);
-			string filename = _parameters.HelpDir + "\\" + fileName;
+			string filePath = _parameters.HelpDir + "\\" + fileName;
 
 			while (true) {
 				try {
-					client.DownloadFileAsync(new Uri(url), filename);
+					client.DownloadFileAsync(new Uri(url), filePath);
 					// The completed handler always sets the event, whether the download succeeded,
 					// failed or was cancelled.
-					mn.WaitOne();
+					downloadDone.WaitOne();
 
 					if (err != null) {
 						throw err;
@@ -85,7 +85,7 @@ namespace ComponentPro.Installer {
 				} catch (Exception) {
 					// A partial file is removed before asking the user, so a retry starts clean
 					// and a skip leaves nothing behind.
-					Util.DeleteFile(filename);
+					Util.DeleteFile(filePath);
 
 					DownloadFailureAction action = _progress.OnDownloadFailure(url, _parameters);
 					switch (action) {
@@ -93,7 +93,7 @@ namespace ComponentPro.Installer {
 							// Both the stored error and the event must be cleared, or the retry
 							// would rethrow the old error or stop waiting at once.
 							err = null;
-							mn.Reset();
+							downloadDone.Reset();
 							continue;
 						case DownloadFailureAction.Skip:
 							task.DownloadStatus = DownloadStatus.Skipped;
@@ -127,8 +127,8 @@ namespace ComponentPro.Installer {
 
 			if (_parameters.IntegrateHelps == IntegrationStatus.Install) {
 				try {
-					using (var fz = ZipStorer.Open(task.FilePath, FileAccess.Read)) {
-						var dir = fz.ReadCentralDir();
+					using (var zip = ZipStorer.Open(task.FilePath, FileAccess.Read)) {
+						var dir = zip.ReadCentralDir();
 
 						// Entries are flattened into one folder by file name, so duplicate names
 						// in different zip folders overwrite each other; zero-size entries such as
@@ -136,7 +136,7 @@ namespace ComponentPro.Installer {
 						Directory.CreateDirectory(extractPath);
 						foreach (ZipStorer.ZipFileEntry file in dir) {
 							if (file.FileSize == 0) continue;
-							fz.ExtractFile(file, extractPath + "\\" + Path.GetFileName(file.FilenameInZip));
+							zip.ExtractFile(file, extractPath + "\\" + Path.GetFileName(file.FilenameInZip));
 						}
 					}
 				} catch (ThreadAbortException) {
