@@ -55,8 +55,8 @@ namespace Saml1Demo
 
         private static XmlElement CreateSamlRequest()
         {
-            Request response = new Request { Id = Guid.NewGuid().ToString(), IssueInstant = DateTime.UtcNow };
-            XmlElement xml = response.GetXml();
+            Request request = new Request { Id = Guid.NewGuid().ToString(), IssueInstant = DateTime.UtcNow };
+            XmlElement xml = request.GetXml();
             Console.WriteLine("\nRequest XML: " + xml.OuterXml);
             return xml;
         }
